@@ -9,9 +9,11 @@ public class ConstructTests : PluginTests
     [Fact]
     public void DisabledConstructKindsDoNotSpawnAndEnabledOnesDo()
     {
-        Disable();
         TnhCustomizerPlugin.ConfigDisableConstructNode.Value = true;
         TnhCustomizerPlugin.ConfigDisableConstructIris.Value = true;
+        TnhCustomizerPlugin.ConfigDisableConstructBlister.Value = false;
+        TnhCustomizerPlugin.ConfigDisableConstructFloater.Value = false;
+        TnhCustomizerPlugin.ConfigDisableConstructSentinel.Value = false;
         var blister = new Construct_Blister_Volume();
         var floater = new Construct_Floater_Volume();
         var iris = new Construct_Iris_Volume();

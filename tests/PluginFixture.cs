@@ -42,16 +42,11 @@ public class PluginCollection : ICollectionFixture<PluginFixture>
 [Collection(PluginCollection.Name)]
 public abstract class PluginTests
 {
-    /// <summary>Sets the given kinds disabled and every other option enabled, as a user's config file does.</summary>
+    /// <summary>Disables the given encryption kinds and enables every other, as a user's config file does.</summary>
     protected static void Disable(params TNH_EncryptionType[] disabled)
     {
         foreach (var (type, entry) in TnhCustomizerPlugin.ConfigDisableEncryptionTypes)
             entry.Value = disabled.Contains(type);
-        TnhCustomizerPlugin.ConfigDisableConstructBlister.Value = false;
-        TnhCustomizerPlugin.ConfigDisableConstructFloater.Value = false;
-        TnhCustomizerPlugin.ConfigDisableConstructIris.Value = false;
-        TnhCustomizerPlugin.ConfigDisableConstructNode.Value = false;
-        TnhCustomizerPlugin.ConfigDisableConstructSentinel.Value = false;
     }
 
     protected static TNH_Manager LoadRun(TNHSetting_TargetMode mode = TNHSetting_TargetMode.System)

@@ -302,14 +302,14 @@ internal static class Patches
     [HarmonyTranspiler]
     public static IEnumerable<CodeInstruction> HoldPoint_ReplacePhaseEncryptionType(IEnumerable<CodeInstruction> instructions)
     {
-        var tnhManager_m_curPhase = AccessTools.Field(typeof(TNH_HoldPoint), "m_curPhase");
+        var holdPoint_m_curPhase = AccessTools.Field(typeof(TNH_HoldPoint), "m_curPhase");
         var phase_Encryption = AccessTools.Field(typeof(TNH_HoldChallenge.Phase), "Encryption");
         var info = AccessTools.Method(typeof(TnhCustomizerPlugin), nameof(TnhCustomizerPlugin.GetEncryptionTypeForPhase));
 
         return new CodeMatcher(instructions)
             .MatchForward(false,
                 new CodeMatch(OpCodes.Ldarg_0),
-                new CodeMatch(OpCodes.Ldfld, tnhManager_m_curPhase),
+                new CodeMatch(OpCodes.Ldfld, holdPoint_m_curPhase),
                 new CodeMatch(OpCodes.Ldfld, phase_Encryption)
             )
             .ThrowIfInvalid("HoldPoint_ReplacePhaseEncryptionType IL match failed :c")
@@ -323,10 +323,10 @@ internal static class Patches
     [HarmonyTranspiler]
     public static IEnumerable<CodeInstruction> TNHHoldPoint_SpawnWarpInMarkers(IEnumerable<CodeInstruction> instructions)
     {
-        var tnhManager_m_curPhase = AccessTools.Field(typeof(TNH_HoldPoint), "m_curPhase");
-        var tnhManager_m_curPhase_Encryption = AccessTools.Field(typeof(TNH_HoldChallenge.Phase), "Encryption");
-        var tnhManager_m_curPhase_MinTargets = AccessTools.Field(typeof(TNH_HoldChallenge.Phase), "MinTargets");
-        var tnhManager_m_curPhase_MaxTargets = AccessTools.Field(typeof(TNH_HoldChallenge.Phase), "MaxTargets");
+        var holdPoint_m_curPhase = AccessTools.Field(typeof(TNH_HoldPoint), "m_curPhase");
+        var phase_Encryption = AccessTools.Field(typeof(TNH_HoldChallenge.Phase), "Encryption");
+        var phase_MinTargets = AccessTools.Field(typeof(TNH_HoldChallenge.Phase), "MinTargets");
+        var phase_MaxTargets = AccessTools.Field(typeof(TNH_HoldChallenge.Phase), "MaxTargets");
         
         var min = AccessTools.Method(typeof(TnhCustomizerPlugin), nameof(TnhCustomizerPlugin.GetMinTargetsForPhase));
         var max = AccessTools.Method(typeof(TnhCustomizerPlugin), nameof(TnhCustomizerPlugin.GetMaxTargetsForPhase));
@@ -336,8 +336,8 @@ internal static class Patches
         return new CodeMatcher(instructions)
             .MatchForward(false,
                 new CodeMatch(OpCodes.Ldarg_0),
-                new CodeMatch(OpCodes.Ldfld, tnhManager_m_curPhase),
-                new CodeMatch(OpCodes.Ldfld, tnhManager_m_curPhase_Encryption)
+                new CodeMatch(OpCodes.Ldfld, holdPoint_m_curPhase),
+                new CodeMatch(OpCodes.Ldfld, phase_Encryption)
             )
             .Advance(1)
             .RemoveInstructions(2)
@@ -346,11 +346,11 @@ internal static class Patches
             .MatchForward(false,
                 new CodeMatch(OpCodes.Ldarg_0),
                 new CodeMatch(OpCodes.Ldarg_0),
-                new CodeMatch(OpCodes.Ldfld, tnhManager_m_curPhase),
-                new CodeMatch(OpCodes.Ldfld, tnhManager_m_curPhase_MinTargets),
+                new CodeMatch(OpCodes.Ldfld, holdPoint_m_curPhase),
+                new CodeMatch(OpCodes.Ldfld, phase_MinTargets),
                 new CodeMatch(OpCodes.Ldarg_0),
-                new CodeMatch(OpCodes.Ldfld, tnhManager_m_curPhase),
-                new CodeMatch(OpCodes.Ldfld, tnhManager_m_curPhase_MaxTargets)
+                new CodeMatch(OpCodes.Ldfld, holdPoint_m_curPhase),
+                new CodeMatch(OpCodes.Ldfld, phase_MaxTargets)
             )
             .ThrowIfInvalid("TNHHoldPoint_SpawnWarpInMarkers IL match failed :c")
             .Advance(1)

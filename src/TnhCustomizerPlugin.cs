@@ -186,7 +186,7 @@ public class TnhCustomizerPlugin : BaseUnityPlugin
 
         // Only computed on the downgrade path; target counts raised by diffBonus are capped here
         // so a phase never asks for more targets than the hold can show.
-        var statesInHold = holdPoint.GetMaxTargsInHold();
+        var maxTargetsInHold = holdPoint.GetMaxTargsInHold();
         // Extra targets indexed by tier distance: dropping from tier 3 to tier 0 adds 7, so a
         // phase of 2 to 3 targets becomes 9 to 10 before the cap.
         var diffBonus = new int[] { 0, 2, 4, 7 };
@@ -198,8 +198,8 @@ public class TnhCustomizerPlugin : BaseUnityPlugin
             var tierDiff = (oldTier - newTier);
             if (TryGetEncryptionFromTier(newTier, out type))
                 return new TnhPhaseOverride(type,
-                    Mathf.Min(phase.MinTargets + diffBonus[tierDiff], statesInHold),
-                    Mathf.Min(phase.MaxTargets + diffBonus[tierDiff], statesInHold)
+                    Mathf.Min(phase.MinTargets + diffBonus[tierDiff], maxTargetsInHold),
+                    Mathf.Min(phase.MaxTargets + diffBonus[tierDiff], maxTargetsInHold)
                 );
         }
 
@@ -227,7 +227,7 @@ public class TnhCustomizerPlugin : BaseUnityPlugin
         // Reachable only if every kind is disabled while System target mode is still in use;
         // LoadFromSettings switches mode when none are allowed, so this is a last fallback.
         Logger.LogError($"Somehow, no valid encryption types were found for the current settings.");
-        return new TnhPhaseOverride(TNH_EncryptionType.Static, 2, statesInHold);
+        return new TnhPhaseOverride(TNH_EncryptionType.Static, 2, maxTargetsInHold);
     }
 
     private static bool TryGetEncryptionFromTier(int tier, out TNH_EncryptionType type)
